@@ -1,0 +1,20 @@
+using System;
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+	/// <summary>
+	/// Opens the session channel to the application server. valueA is the server's host and port,
+	/// valueB the service's name on it.
+	/// </summary>
+	public class ServiceWrapper<T>
+	{
+		public T Channel { get; private set; }
+		
+		public ServiceWrapper(String valueA, String valueB)
+		{
+			var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+			Channel = factory.CreateChannel();
+		}
+	}
+}
