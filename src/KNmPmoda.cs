@@ -354,6 +354,8 @@ namespace KNmPmodaBD
 		{
 			object[] pData;
 			
+			try
+			{
 			// DBNull input is sent as {""}. Any other non-array value fails the cast and is
 			// reported as a COMException.
 			if(pDataIN is DBNull){
@@ -362,8 +364,6 @@ namespace KNmPmodaBD
 			}else{
 				pData=(object[])pDataIN;
 			}
-			try
-			{
 				object[] respuesta;
 				int val1=com.Generic(pData, out respuesta);
 				pDataOUT=respuesta;
