@@ -209,19 +209,9 @@ namespace KNmPmodaBD.Tests
 				string error;
 				Assert.Equal(1, bd.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
 				Assert.Equal(new object[] { "luis", "SELECT 1" }, datos);
-			}
-		}
-		
-		[Fact]
-		public void ConexionPerdida_LoginRechazado_LanzaCOMException()
-		{
-			using (var servidor = new Servidor())
-			{
-				var bd = servidor.Cliente("");
+				Assert.Equal(1, bd.ProgramLogin(new object[] { "" }, out datos, out error));
 				servidor.Detener();
 				servidor.Iniciar();
-				object datos;
-				string error;
 				Assert.Contains("falta el usuario", Assert.Throws<COMException>(() => bd.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error)).Message);
 			}
 		}
