@@ -93,12 +93,10 @@ namespace KNmPmodaBD
 			}
 			catch (TimeoutException e2)
 			{
+				// The server may have applied the delta before the timeout, so it is not sent again:
+				// the channel is rebuilt and the timeout is reported.
 				InicializaServer();
-				var result2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				if (result2 == null)
-					return DBNull.Value;
-				else
-					return result2;
+				throw new COMException(e2.GetType().FullName+Message);
 			}
 			catch (Exception e)
 			{
@@ -541,12 +539,10 @@ namespace KNmPmodaBD
 			}
 			catch (TimeoutException e1)
 			{
+				// The server may have run the statement before the timeout, so it is not run again:
+				// the channel is rebuilt and the timeout is reported.
 				InicializaServer();
-				object[] valor=(object[])pDataIN;
-				object[] respuesta;
-				int val1=com.EjecutarSQL(valor, out respuesta, out pStError);
-				pDataOUT=respuesta;
-				return val1;
+				throw new COMException(e1.GetType().FullName +"  "+ Message);
 			}
 			catch( Exception e)
 			{

@@ -3,7 +3,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
+using KNmPmodaBD.ServiceReference;
 using Xunit;
 
 namespace KNmPmodaBD.Tests
@@ -19,11 +23,17 @@ namespace KNmPmodaBD.Tests
 		
 		public Servidor()
 		{
+			Puerto = PuertoLibre();
+			Iniciar();
+		}
+		
+		public static int PuertoLibre()
+		{
 			var libre = new TcpListener(IPAddress.Loopback, 0);
 			libre.Start();
-			Puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
+			var puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
 			libre.Stop();
-			Iniciar();
+			return puerto;
 		}
 		
 		public void Iniciar()
@@ -47,13 +57,42 @@ namespace KNmPmodaBD.Tests
 		
 		public KNmPmoda Cliente(string usuario = "ana")
 		{
+			return Cliente(Puerto, usuario);
+		}
+		
+		public static KNmPmoda Cliente(int puerto, string usuario)
+		{
 			var bd = new KNmPmoda();
-			bd.Set_Appserver("localhost:" + Puerto, "KNmPmodaWCF");
+			bd.Set_Appserver("localhost:" + puerto, "KNmPmodaWCF");
 			object datos;
 			string error;
 			if (usuario != null)
 				bd.ProgramLogin(new object[] { usuario }, out datos, out error);
 			return bd;
+		}
+	}
+	
+	/// <summary>
+	/// The stand-in server, in the test's own process, where ApplyUpdates and EjecutarSQL take two
+	/// seconds: it counts the calls that reach it.
+	/// </summary>
+	[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
+	public class Lento : AppServer.Servicio, IKNmPmodaWCF
+	{
+		public static int Aplicados, Ejecutados;
+		
+		public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+		{
+			Interlocked.Increment(ref Aplicados);
+			Thread.Sleep(2000);
+			return base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+		}
+		
+		public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+		{
+			Interlocked.Increment(ref Ejecutados);
+			Thread.Sleep(2000);
+			return base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
 		}
 	}
 	
@@ -205,8 +244,10 @@ namespace KNmPmodaBD.Tests
 				var bd = servidor.Cliente("luis");
 				servidor.Detener();
 				servidor.Iniciar();
-				object datos;
+				object datos, dueno = "d", parametros = "p";
 				string error;
+				int registros;
+				Assert.Null(bd.AS_GetRecords("clientes", -1, out registros, 0, "cmd", ref parametros, ref dueno));
 				Assert.Equal(1, bd.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
 				Assert.Equal(new object[] { "luis", "SELECT 1" }, datos);
 				Assert.Equal(1, bd.ProgramLogin(new object[] { "" }, out datos, out error));
@@ -214,6 +255,35 @@ namespace KNmPmodaBD.Tests
 				servidor.Iniciar();
 				Assert.Contains("falta el usuario", Assert.Throws<COMException>(() => bd.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error)).Message);
 			}
+		}
+		
+		[Fact]
+		public void Timeout_AS_ApplyUpdates_EjecutarSQL_NoVuelvenAEnviarLaLlamada()
+		{
+			var puerto = Servidor.PuertoLibre();
+			// Left open: under Mono, closing a ServiceHost can end the process that holds it.
+			var host = new ServiceHost(typeof(Lento));
+			host.AddServiceEndpoint(typeof(IKNmPmodaWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + puerto + "/KNmPmodaWCF");
+			host.Open();
+			var bd = Servidor.Cliente(puerto, "ana");
+			object datos, dueno = "d";
+			string error;
+			int errores;
+			EsperaUnSegundo(bd);
+			Assert.IsType<COMException>(Record.Exception(() => bd.AS_ApplyUpdates("clientes", "fila1", 0, out errores, ref dueno)));
+			EsperaUnSegundo(bd);
+			Assert.IsType<COMException>(Record.Exception(() => bd.EjecutarSQL(new object[] { "INSERT 1" }, out datos, out error)));
+			Assert.Equal(1, Lento.Aplicados);
+			Assert.Equal(1, Lento.Ejecutados);
+		}
+		
+		/// <summary>
+		/// Cuts the client's timeout on its current channel to a second.
+		/// </summary>
+		static void EsperaUnSegundo(KNmPmoda bd)
+		{
+			var canal = (IContextChannel)typeof(KNmPmoda).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bd);
+			canal.OperationTimeout = TimeSpan.FromSeconds(1);
 		}
 	}
 }
