@@ -556,13 +556,14 @@ namespace KNmPmodaBD
 		
 		
 		/// <summary>
-		/// The values are stored for later reconnects. The channel is replaced without closing the
-		/// previous one.
+		/// The values are stored for later reconnects. The previous channel is closed, as Dispose does,
+		/// before it is replaced.
 		/// </summary>
 		public void Set_Appserver(String valueA, String valueB)
 		{
 			g_valueA=valueA;
 			g_valueB=valueB;	
+			Dispose();
 			
 			var factory = new KactusDiscovery.ServiceWrapper<KNmPmodaBD.ServiceReference.IKNmPmodaWCF>(valueA,valueB);
 
@@ -579,14 +580,26 @@ namespace KNmPmodaBD
             if(this.com != null)
             {
                 var channel = (IClientChannel)this.com;
-                // Close on a faulted channel throws, so a faulted channel is aborted instead.
+                // Close on a faulted channel throws, so a faulted channel is aborted instead, and so
+                // is one whose Close fails because the connection has dropped.
                 if(channel.State == CommunicationState.Faulted)
                 {
 					 channel.Abort();
                 }
                 else
                 {
-                    channel.Close();
+                    try
+                    {
+                        channel.Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        channel.Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        channel.Abort();
+                    }
                 }
             }
         }

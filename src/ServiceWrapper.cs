@@ -15,6 +15,8 @@ namespace KactusDiscovery
 		{
 			var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
 			Channel = factory.CreateChannel();
+			// The factory goes with its channel, so a replaced or disposed channel leaves nothing open.
+			((ICommunicationObject)Channel).Closed += delegate { factory.Abort(); };
 		}
 	}
 }
