@@ -17,7 +17,7 @@ namespace KNmPmodaBD
 		
 		#region COMPAS
 		
-		void Set_Appserver(String valueA, String valueB);
+		void Set_Appserver(String direccion, String servicio);
 	
 		#endregion
 	

@@ -41,8 +41,8 @@ namespace KNmPmodaBD
 		/// The two address values are kept so that InicializaServer can rebuild the channel without
 		/// the caller.
 		/// </summary>
-		private string g_valueA;
-		String g_valueB;
+		private string g_direccion;
+		String g_servicio;
 		
 		//Constructor
 		public KNmPmoda()
@@ -54,7 +54,7 @@ namespace KNmPmodaBD
 		/// connection failure during login returns 0, so the retry still goes ahead.
 		/// </summary>
 		private void InicializaServer(){
-			Set_Appserver(g_valueA,g_valueB);
+			Set_Appserver(g_direccion,g_servicio);
 			if(ProgramLogin(g_data_in,out g_data_out,out g_Txterror)==1){
 				throw new COMException(g_Txterror);
 			}
@@ -559,13 +559,13 @@ namespace KNmPmodaBD
 		/// The values are stored for later reconnects. The previous channel is closed, as Dispose does,
 		/// before it is replaced.
 		/// </summary>
-		public void Set_Appserver(String valueA, String valueB)
+		public void Set_Appserver(String direccion, String servicio)
 		{
-			g_valueA=valueA;
-			g_valueB=valueB;	
+			g_direccion=direccion;
+			g_servicio=servicio;	
 			Dispose();
 			
-			var factory = new KactusDiscovery.ServiceWrapper<KNmPmodaBD.ServiceReference.IKNmPmodaWCF>(valueA,valueB);
+			var factory = new KactusDiscovery.ServiceWrapper<KNmPmodaBD.ServiceReference.IKNmPmodaWCF>(direccion,servicio);
 
 	            
 			com =  factory.Channel;
