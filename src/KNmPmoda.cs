@@ -565,10 +565,7 @@ namespace KNmPmodaBD
 			g_servicio=servicio;	
 			Dispose();
 			
-			var factory = new KactusDiscovery.ServiceWrapper<KNmPmodaBD.ServiceReference.IKNmPmodaWCF>(direccion,servicio);
-
-	            
-			com =  factory.Channel;
+			com = new KactusDiscovery.ServiceWrapper<IKNmPmodaWCF>(direccion,servicio).Channel;
 		}
 		
 		void OnChannelFaulted(object sender, EventArgs e){ }
