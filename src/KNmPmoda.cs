@@ -165,13 +165,11 @@ namespace KNmPmodaBD
 			// unwrapped. DBNull is sent as {""}.
 			object[] valor;
 			if (Data is DBNull){
-				object[] valor1= new object[1];
-				valor1[0]="";
-				valor=valor1;
+				valor= new object[1];
+				valor[0]="";
 			}
 			else{
-				var valornew=(object[])Data;
-				valor=valornew;
+				valor=(object[])Data;
 			}
 			try
 			{
@@ -465,8 +463,7 @@ namespace KNmPmodaBD
 			try
 			{
 				object[] valor=(object[])pDataIN;
-				int val1=com.GenerarRMT(valor);
-				return val1;
+				return com.GenerarRMT(valor);
 			}
 			catch(FaultException e)
 			{
