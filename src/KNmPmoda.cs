@@ -118,7 +118,7 @@ namespace KNmPmodaBD
 			object[] valor;
 			// The contract takes object[], so any scalar is wrapped. For example, Params = 5 is
 			// sent as {5}.
-			if (Params is object[] && !(Params is DBNull)){
+			if (Params is object[]){
 				valor=(object[])Params;
 			}else{
 				valor=new object[1];
