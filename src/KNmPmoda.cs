@@ -28,7 +28,7 @@ namespace KNmPmodaBD
 		/// Text added after the exception type name when a timeout or connection loss is reported
 		/// instead of retried.
 		/// </summary>
-		String Message="El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+		String MensajeInactividad="El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 		
 		/// <summary>
 		/// Login input is kept so that InicializaServer can log in again with exactly the same data
@@ -96,7 +96,7 @@ namespace KNmPmodaBD
 				// The server may have applied the delta before the timeout, so it is not sent again:
 				// the channel is rebuilt and the timeout is reported.
 				InicializaServer();
-				throw new COMException(e2.GetType().FullName+Message);
+				throw new COMException(e2.GetType().FullName+MensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -188,7 +188,7 @@ namespace KNmPmodaBD
 			{
 				// Here only connection loss reconnects. A timeout is reported with the inactivity
 				// message and is not retried.
-				throw new COMException(e2.GetType().FullName+Message);
+				throw new COMException(e2.GetType().FullName+MensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -213,7 +213,7 @@ namespace KNmPmodaBD
 			}
 			catch (TimeoutException e2)
 			{
-				throw new COMException(e2.GetType().FullName+Message);
+				throw new COMException(e2.GetType().FullName+MensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -238,7 +238,7 @@ namespace KNmPmodaBD
 			}
 			catch (TimeoutException e2)
 			{
-				throw new COMException(e2.GetType().FullName+Message);
+				throw new COMException(e2.GetType().FullName+MensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -263,7 +263,7 @@ namespace KNmPmodaBD
 			}
 			catch (TimeoutException e2)
 			{
-				throw new COMException(e2.GetType().FullName+Message);
+				throw new COMException(e2.GetType().FullName+MensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -289,7 +289,7 @@ namespace KNmPmodaBD
 			}
 			catch (TimeoutException e2)
 			{
-				throw new COMException(e2.GetType().FullName+Message);
+				throw new COMException(e2.GetType().FullName+MensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -371,11 +371,11 @@ namespace KNmPmodaBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName+Message);
+				throw new COMException(e.GetType().FullName+MensajeInactividad);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName+Message);
+				throw new COMException(e.GetType().FullName+MensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -395,11 +395,11 @@ namespace KNmPmodaBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName +"  "+ Message);
+				throw new COMException(e.GetType().FullName +"  "+ MensajeInactividad);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName +"  "+ Message);
+				throw new COMException(e.GetType().FullName +"  "+ MensajeInactividad);
 			}
 			catch( Exception e)
 			{
@@ -419,11 +419,11 @@ namespace KNmPmodaBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName +"  "+ Message);
+				throw new COMException(e.GetType().FullName +"  "+ MensajeInactividad);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName +"  "+ Message);
+				throw new COMException(e.GetType().FullName +"  "+ MensajeInactividad);
 			}
 			catch( Exception e)
 			{
@@ -446,11 +446,11 @@ namespace KNmPmodaBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName +"  "+ Message);
+				throw new COMException(e.GetType().FullName +"  "+ MensajeInactividad);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName +"  "+ Message);
+				throw new COMException(e.GetType().FullName +"  "+ MensajeInactividad);
 			}
 			catch( Exception e)
 			{
@@ -471,11 +471,11 @@ namespace KNmPmodaBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName +"  "+ Message);
+				throw new COMException(e.GetType().FullName +"  "+ MensajeInactividad);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName +"  "+ Message);
+				throw new COMException(e.GetType().FullName +"  "+ MensajeInactividad);
 			}
 			catch( Exception e)
 			{
@@ -496,11 +496,11 @@ namespace KNmPmodaBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName +"  "+ Message);
+				throw new COMException(e.GetType().FullName +"  "+ MensajeInactividad);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName +"  "+ Message);
+				throw new COMException(e.GetType().FullName +"  "+ MensajeInactividad);
 			}
 			catch( Exception e)
 			{
@@ -539,7 +539,7 @@ namespace KNmPmodaBD
 				// The server may have run the statement before the timeout, so it is not run again:
 				// the channel is rebuilt and the timeout is reported.
 				InicializaServer();
-				throw new COMException(e1.GetType().FullName +"  "+ Message);
+				throw new COMException(e1.GetType().FullName +"  "+ MensajeInactividad);
 			}
 			catch( Exception e)
 			{
